@@ -245,6 +245,11 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		[DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
 		static extern void UninitializeBML (IntPtr pXLPMgr);
 
+        static XLPManager()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         public XLPManager(String modelName)
         {
             XLPcreate();

@@ -1,0 +1,53 @@
+// Replacement of the XLP engine (xlpxmps.dll) written for this project: the structures and helpers that its parts share.
+#pragma once
+#include <cstdlib>
+#include <cstring>
+#include <deque>
+#include <string>
+#include <vector>
+
+#define API extern "C" __attribute__((visibility("default")))
+
+enum Status { OK = 0, BADHANDLE = 1, NOTFOUND = 2, BADFILE = 3, BADVALUE = 4 };
+const double INFLO = -1e20, INFUP = 1e20, EMPTYVAL = 1e30;
+
+// Every object starts with its kind tag; a gone object keeps its memory until its owner is released.
+template <int K> struct Tagged { int kind = K; int gone = 0; static const int KIND = K; };
+
+struct Var : Tagged<0x58501> {
+	std::string name; int index = 0; double value = 0, lo = 0, up = INFUP, tlo = 0;
+	int type = 1; short status = 1; int nonlin = 0;
+};
+struct Eqn : Tagged<0x58502> {
+	std::string name; int index = 0; int type = 2; double rhs = 0, range = 0, scale = 1; int nonlin = 0;
+};
+struct NZ : Tagged<0x58503> { Eqn *e = nullptr; Var *v = nullptr; double coef = 0; };
+
+struct Model : Tagged<0x58500> {
+	std::string name; std::vector<std::pair<std::string, std::string>> options; int hybrid = 0;
+	std::deque<Var> varStore; std::deque<Eqn> eqnStore; std::deque<NZ> nzStore;
+	std::vector<Var *> vars; std::vector<Eqn *> eqns; std::vector<NZ *> nzs;
+	int nextVar = 0, nextEqn = 0;
+};
+
+// The live object of that kind behind a handle, or NULL.
+template <class T> T *as(const void *p) {
+	T *o = (T *)p;
+	return o && o->kind == T::KIND && !o->gone ? o : nullptr;
+}
+template <class T> int setOut(T *out, T value, int status) { if (out) *out = value; return status; }
+inline void put(const std::string &s, char *buf, size_t size) {
+	if (!buf) return;
+	size_t n = s.size() < size - 1 ? s.size() : size - 1;
+	memcpy(buf, s.data(), n); buf[n] = 0;
+}
+template <class T> void unlink(std::vector<T *> &list, T *o) {
+	for (size_t i = 0; i < list.size(); i++) if (list[i] == o) { list.erase(list.begin() + i); return; }
+}
+
+Var *findVar(Model *m, const char *name);
+Eqn *findEqn(Model *m, const char *name);
+Var *newVar(Model *m, const std::string &name);
+Eqn *newEqn(Model *m, const std::string &name);
+NZ *findNZ(Model *m, Eqn *e, Var *v);
+NZ *addNZ(Model *m, Eqn *e, Var *v, double coef);
