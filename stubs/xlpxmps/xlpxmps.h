@@ -1,5 +1,6 @@
 // Replacement of the XLP engine (xlpxmps.dll) written for this project: the structures and helpers that its parts share.
 #pragma once
+#include <algorithm>
 #include <cstdlib>
 #include <cstring>
 #include <deque>
@@ -22,12 +23,22 @@ struct Eqn : Tagged<0x58502> {
 	std::string name; int index = 0; int type = 2; double rhs = 0, range = 0, scale = 1; int nonlin = 0;
 };
 struct NZ : Tagged<0x58503> { Eqn *e = nullptr; Var *v = nullptr; double coef = 0; };
+// A nonlinear term: its maker's constants k, arrays a1 and a2, and name, text and index (see nonlinear.cpp).
+struct NL : Tagged<0x58504> {
+	short type = 0; Eqn *e = nullptr; double c = 0; std::vector<Var *> vars; std::vector<double> vals;
+	std::vector<double> k, a1, a2; std::string name, text; short index = 0; int added = 0, trash = 0;
+};
+// A cursor over a list of objects (the row walks of the matrix and of the nonlinear model).
+struct Model;
+struct Walk : Tagged<0x58505> { Model *m = nullptr; std::vector<void *> items; size_t pos = 0; };
 
 struct Model : Tagged<0x58500> {
 	std::string name; std::vector<std::pair<std::string, std::string>> options; int hybrid = 0;
 	std::deque<Var> varStore; std::deque<Eqn> eqnStore; std::deque<NZ> nzStore;
 	std::vector<Var *> vars; std::vector<Eqn *> eqns; std::vector<NZ *> nzs;
 	int nextVar = 0, nextEqn = 0;
+	std::deque<NL> nlStore; std::vector<NL *> nls; Walk nlWalk; void *scd = nullptr;
+	Model() { nlWalk.m = this; }
 };
 
 // The live object of that kind behind a handle, or NULL.
@@ -41,6 +52,7 @@ inline void put(const std::string &s, char *buf, size_t size) {
 	size_t n = s.size() < size - 1 ? s.size() : size - 1;
 	memcpy(buf, s.data(), n); buf[n] = 0;
 }
+inline void *walkNext(Walk *w) { return w && w->pos < w->items.size() ? w->items[w->pos++] : nullptr; }
 template <class T> void unlink(std::vector<T *> &list, T *o) {
 	for (size_t i = 0; i < list.size(); i++) if (list[i] == o) { list.erase(list.begin() + i); return; }
 }
