@@ -22,7 +22,7 @@ struct Var : Tagged<0x58501> {
 struct Eqn : Tagged<0x58502> {
 	std::string name; int index = 0; int type = 2; double rhs = 0, range = 0, scale = 1; int nonlin = 0;
 };
-struct NZ : Tagged<0x58503> { Eqn *e = nullptr; Var *v = nullptr; double coef = 0; };
+struct NZ : Tagged<0x58503> { Eqn *e = nullptr; Var *v = nullptr; double coef = 0; int trash = 0; };
 // A nonlinear term: its maker's constants k, arrays a1 and a2, and name, text and index (see nonlinear.cpp).
 struct NL : Tagged<0x58504> {
 	short type = 0; Eqn *e = nullptr; double c = 0; std::vector<Var *> vars; std::vector<double> vals;
@@ -31,6 +31,14 @@ struct NL : Tagged<0x58504> {
 // A cursor over a list of objects (the row walks of the matrix and of the nonlinear model).
 struct Model;
 struct Walk : Tagged<0x58505> { Model *m = nullptr; std::vector<void *> items; size_t pos = 0; };
+struct SOS : Tagged<0x58506> { std::string name; short type = 0; std::vector<Var *> vars; int added = 0; };
+// A collection of variables or equations: a named one holds its own, the model's "all" ones read the model's lists.
+template <class T, int K> struct Coll : Tagged<K> {
+	Model *m = nullptr; int all = 0; std::string name; std::vector<T *> own; short dir = 0; size_t pos = 0;
+	std::vector<T *> &items();
+};
+typedef Coll<Var, 0x58507> VarColl;
+typedef Coll<Eqn, 0x58508> EqnColl;
 
 struct Model : Tagged<0x58500> {
 	std::string name; std::vector<std::pair<std::string, std::string>> options; int hybrid = 0;
@@ -38,8 +46,13 @@ struct Model : Tagged<0x58500> {
 	std::vector<Var *> vars; std::vector<Eqn *> eqns; std::vector<NZ *> nzs;
 	int nextVar = 0, nextEqn = 0;
 	std::deque<NL> nlStore; std::vector<NL *> nls; Walk nlWalk; void *scd = nullptr;
-	Model() { nlWalk.m = this; }
+	std::deque<SOS> sosStore; std::vector<SOS *> sets;
+	std::deque<VarColl> collStore; std::vector<VarColl *> colls; VarColl allVars; EqnColl allEqns; Walk matWalk;
+	Model() { nlWalk.m = matWalk.m = allVars.m = allEqns.m = this; allVars.all = allEqns.all = 1; }
 };
+
+template <> inline std::vector<Var *> &VarColl::items() { return all ? m->vars : own; }
+template <> inline std::vector<Eqn *> &EqnColl::items() { return all ? m->eqns : own; }
 
 // The live object of that kind behind a handle, or NULL.
 template <class T> T *as(const void *p) {
