@@ -17,7 +17,7 @@ template <int K> struct Tagged { int kind = K; int gone = 0; static const int KI
 
 struct Var : Tagged<0x58501> {
 	std::string name; int index = 0; double value = 0, lo = 0, up = INFUP, tlo = 0;
-	int type = 1; short status = 1; int nonlin = 0;
+	int type = 1; short status = 1; int nonlin = 0, soft = 0;
 };
 struct Eqn : Tagged<0x58502> {
 	std::string name; int index = 0; int type = 2; double rhs = 0, range = 0, scale = 1; int nonlin = 0;
@@ -76,3 +76,5 @@ Var *newVar(Model *m, const std::string &name);
 Eqn *newEqn(Model *m, const std::string &name);
 NZ *findNZ(Model *m, Eqn *e, Var *v);
 NZ *addNZ(Model *m, Eqn *e, Var *v, double coef);
+extern "C" int MakeAddReturnNamedVarCollection(void *p, const char *name, void **out);
+extern "C" int AddVariableToNamedVarCollection(void *p, void *coll, void *v);
