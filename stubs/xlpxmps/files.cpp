@@ -8,7 +8,7 @@
 static const double LPFILEVERSION = 0.1;
 
 // A name as one token: bytes outside 33-126 and '%' as %XX, the empty name as a lone '%'.
-static std::string esc(const std::string &s) {
+std::string esc(const std::string &s) {
 	std::string r;
 	char hex[4];
 	for (unsigned char c : s)
@@ -16,7 +16,7 @@ static std::string esc(const std::string &s) {
 		else r += (char)c;
 	return r.empty() ? "%" : r;
 }
-static std::string unesc(const std::string &s) {
+std::string unesc(const std::string &s) {
 	std::string r;
 	for (size_t i = 0; i < s.size(); i++)
 		if (s[i] != '%') r += s[i];
@@ -141,7 +141,7 @@ static bool readFile(const char *path, Model *m) {
 	text << f.rdbuf();
 	return f && parse(text.str(), m);
 }
-static int writeText(const char *path, const std::string &text) {
+int writeText(const char *path, const std::string &text) {
 	std::ofstream f(path ? path : "", std::ios::binary);
 	f << text;
 	return f ? OK : BADFILE;

@@ -78,3 +78,7 @@ NZ *findNZ(Model *m, Eqn *e, Var *v);
 NZ *addNZ(Model *m, Eqn *e, Var *v, double coef);
 extern "C" int MakeAddReturnNamedVarCollection(void *p, const char *name, void **out);
 extern "C" int AddVariableToNamedVarCollection(void *p, void *coll, void *v);
+extern "C" int RemoveNonZero(void *p, void *nz);
+std::string esc(const std::string &s);
+std::string unesc(const std::string &s);
+int writeText(const char *path, const std::string &text);
