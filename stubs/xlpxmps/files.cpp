@@ -246,7 +246,9 @@ API int WriteXLPSummary(void *p, const char *path) {
 	o << "XLP model " << m->name << "\nHybrid: " << (m->hybrid ? "yes" : "no") << "\nVariables: " << m->vars.size()
 	  << "\nEquations: " << m->eqns.size() << "\nEntries: " << m->nzs.size() << "\nNonlinear terms: " << m->nls.size()
 	  << "\nSpecial ordered sets: " << m->sets.size() << "\nNamed variable collections: " << m->colls.size()
-	  << "\nOptions: " << m->options.size() << '\n';
+	  << "\nNonlinear blocks: " << m->blocks.size() << '\n';
+	for (Block *b : m->blocks) o << "  " << b->manifest->inst << '\n';
+	o << "Options: " << m->options.size() << '\n';
 	for (auto &op : m->options) o << "  " << op.first << " = " << op.second << '\n';
 	return writeText(path, o.str());
 }

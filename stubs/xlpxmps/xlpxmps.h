@@ -37,6 +37,14 @@ template <class T, int K> struct Coll : Tagged<K> {
 	Model *m = nullptr; int all = 0; std::string name; std::vector<T *> own; short dir = 0; size_t pos = 0;
 	std::vector<T *> &items();
 };
+// A nonlinear block's manifest, the block, and an instance of a BML correlation (see blocks.cpp).
+struct Manifest : Tagged<0x5850B> {
+	std::string inst, file, dir, script, appdf, amf, tags; int type = 0, delay = 0, iomap = 0, solver = 0;
+};
+struct Block : Tagged<0x5850C> { Manifest *manifest = nullptr; int initialized = 0, constructed = 0; };
+struct BML : Tagged<0x5850D> {
+	int n = 0, derivative = 0, forward = 0; double monotone = 0; std::vector<double> coef, in, out, deriv;
+};
 typedef Coll<Var, 0x58507> VarColl;
 typedef Coll<Eqn, 0x58508> EqnColl;
 
@@ -48,6 +56,8 @@ struct Model : Tagged<0x58500> {
 	std::deque<NL> nlStore; std::vector<NL *> nls; Walk nlWalk; void *scd = nullptr;
 	std::deque<SOS> sosStore; std::vector<SOS *> sets;
 	std::deque<VarColl> collStore; std::vector<VarColl *> colls; VarColl allVars; EqnColl allEqns; Walk matWalk;
+	std::deque<Manifest> manifestStore; std::deque<Block> blockStore; std::vector<Block *> blocks;
+	std::deque<BML> bmlStore; std::vector<BML *> bmls;
 	Model() { nlWalk.m = matWalk.m = allVars.m = allEqns.m = this; allVars.all = allEqns.all = 1; }
 };
 

@@ -138,6 +138,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
             xlpNLBlkManifestPtr = pNLBlkMnfst;
             instName = blkName;
             chname = new byte[300];
+            NLBlkManifestBlockInstanceNameSet(xlpNLBlkManifestPtr, blkName);
         }
         public IntPtr Ptr {
              get { return xlpNLBlkManifestPtr; }
@@ -163,7 +164,10 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
 
         public string BlockInstanceName {
             get { return instName; }
-            set { NLBlkManifestBlockInstanceNameSet(xlpNLBlkManifestPtr, value); }
+            set {
+                instName = value;
+                NLBlkManifestBlockInstanceNameSet(xlpNLBlkManifestPtr, value);
+            }
         }
 
         public Int32 ExternalModelSourceType {
