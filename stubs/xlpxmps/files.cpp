@@ -147,6 +147,18 @@ int writeText(const char *path, const std::string &text) {
 	return f ? OK : BADFILE;
 }
 
+// A copy of the source's item under that name: a new one, or without replace the target's item of that name.
+template <class T> T *copyItem(Model *t, T *o, const std::string &name, bool replace, T *(*find)(Model *, const char *),
+	T *(*make)(Model *, const std::string &)) {
+	T *n = replace ? nullptr : find(t, name.c_str());
+	if (!n) n = make(t, name);
+	int index = n->index;
+	*n = *o;
+	n->name = name;
+	if (!replace) n->index = index;
+	return n;
+}
+
 // The source's live contents copied into the target, each item name as pre + name + post. With replace the
 // target's contents are given up first (their memory stays until the model is released) and indices are kept;
 // else a variable or equation whose name is already there is reused.
@@ -160,31 +172,10 @@ static void merge(Model *t, Model *s, const std::string &pre, const std::string 
 		for (VarColl *c : t->colls) c->gone = 1;
 		t->vars.clear(); t->eqns.clear(); t->nzs.clear(); t->nls.clear(); t->sets.clear(); t->colls.clear();
 		t->name = s->name; t->hybrid = s->hybrid; t->options = s->options;
-	} else for (auto &op : s->options) {
-		auto it = std::find_if(t->options.begin(), t->options.end(), [&](auto &o) { return o.first == op.first; });
-		if (it == t->options.end()) t->options.push_back(op); else it->second = op.second;
-	}
+	} else for (auto &op : s->options) PutOptionTable(t, op.first.c_str(), op.second.c_str());
 	std::map<const void *, void *> to;
-	for (Var *v : s->vars) {
-		std::string name = pre + v->name + post;
-		Var *n = replace ? nullptr : findVar(t, name.c_str());
-		if (!n) n = newVar(t, name);
-		int index = n->index;
-		*n = *v;
-		n->name = name;
-		if (!replace) n->index = index;
-		to[v] = n;
-	}
-	for (Eqn *e : s->eqns) {
-		std::string name = pre + e->name + post;
-		Eqn *n = replace ? nullptr : findEqn(t, name.c_str());
-		if (!n) n = newEqn(t, name);
-		int index = n->index;
-		*n = *e;
-		n->name = name;
-		if (!replace) n->index = index;
-		to[e] = n;
-	}
+	for (Var *v : s->vars) to[v] = copyItem(t, v, pre + v->name + post, replace, findVar, newVar);
+	for (Eqn *e : s->eqns) to[e] = copyItem(t, e, pre + e->name + post, replace, findEqn, newEqn);
 	if (replace) { t->nextVar = s->nextVar; t->nextEqn = s->nextEqn; }
 	for (NZ *z : s->nzs) addNZ(t, (Eqn *)to[z->e], (Var *)to[z->v], z->coef)->trash |= z->trash;
 	for (NL *n : s->nls) {

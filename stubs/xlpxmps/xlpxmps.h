@@ -9,7 +9,7 @@
 
 #define API extern "C" __attribute__((visibility("default")))
 
-enum Status { OK = 0, BADHANDLE = 1, NOTFOUND = 2, BADFILE = 3, BADVALUE = 4 };
+enum Status { OK = 0, BADHANDLE = 1, NOTFOUND = 2, BADFILE = 3 };
 const double INFLO = -1e20, INFUP = 1e20, EMPTYVAL = 1e30;
 
 // Every object starts with its kind tag; a gone object keeps its memory until its owner is released.
@@ -89,6 +89,7 @@ NZ *addNZ(Model *m, Eqn *e, Var *v, double coef);
 extern "C" int MakeAddReturnNamedVarCollection(void *p, const char *name, void **out);
 extern "C" int AddVariableToNamedVarCollection(void *p, void *coll, void *v);
 extern "C" int RemoveNonZero(void *p, void *nz);
+extern "C" int PutOptionTable(void *p, const char *name, const char *value);
 std::string esc(const std::string &s);
 std::string unesc(const std::string &s);
 int writeText(const char *path, const std::string &text);
