@@ -100,7 +100,7 @@ static void unapplyEdit(Model *m, Edit &d) {
 	if (!d.done) return;
 	if (d.kind == COEF && d.made) { if (e && as<Var>(d.b)) RemoveNonZero(m, findNZ(m, e, (Var *)d.b)); }
 	else if (double *x = target(m, d)) *x = d.old[0];
-	else if (d.kind == BOUND && v) { v->lo = d.old[0]; v->up = d.old[1]; }
+	else if (d.kind == BOUND && v) { if (d.bnd <= 0) v->lo = d.old[0]; if (d.bnd >= 0) v->up = d.old[1]; }
 	else if (d.kind == VTYPE && v) v->type = (int)d.old[0];
 	else if (d.kind == ETYPE && e) e->type = (int)d.old[0];
 	else if (d.kind == VECTOR) for (size_t i = 0; i < d.old.size() && i < m->vars.size(); i++) m->vars[i]->value = d.old[i];
@@ -135,7 +135,7 @@ API int CreateXLPCaseCollection(void *p, void **out) {
 API int AddXLPCaseToCollection(void *p, void *c) {
 	CaseColl *k = as<CaseColl>(p);
 	if (!k || !as<Case>(c)) return BADHANDLE;
-	k->cases.push_back((Case *)c);
+	if (std::find(k->cases.begin(), k->cases.end(), (Case *)c) == k->cases.end()) k->cases.push_back((Case *)c);
 	return OK;
 }
 static Case *findCase(void *p, int id) {

@@ -138,7 +138,8 @@ API int EmptyNonLinearityTrash(void *p) {
 static bool termValue(const NL *n, const std::vector<double> &x, double &f) {
 	double prod = 1, x0 = x.empty() ? 0 : x[0];
 	for (double xi : x) prod *= xi;
-	const std::vector<double> &k = n->k;
+	std::vector<double> k = n->k;
+	k.resize(std::max<size_t>(k.size(), 2)); // a constant that the maker didn't give reads as 0
 	switch (n->type) {
 	case PROD: case PROD2: f = n->c * prod; return true;
 	case CONST: f = n->c; return true;

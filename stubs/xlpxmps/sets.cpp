@@ -41,7 +41,7 @@ API int EliminateVariable(void *p, void *v) {
 	if (!x) return NOTFOUND;
 	for (NZ *z : std::vector<NZ *>(m->nzs)) if (z->v == x) removeNZ(m, z);
 	for (VarColl *c : m->colls) unlink(c->own, x);
-	for (SOS *s : m->sets) unlink(s->vars, x);
+	for (SOS &s : m->sosStore) s.vars.erase(std::remove(s.vars.begin(), s.vars.end(), x), s.vars.end());
 	for (NL &n : m->nlStore) n.vars.erase(std::remove(n.vars.begin(), n.vars.end(), x), n.vars.end());
 	x->gone = 1;
 	unlink(m->vars, x);

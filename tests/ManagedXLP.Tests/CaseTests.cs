@@ -87,17 +87,35 @@ namespace ManagedXLP.Tests
 		}
 
 		[Fact]
+		public void UnappliedBoundEditPutsBackOnlyTheBoundItEdited()
+		{
+			XLPCaseMgr up = new XLPCaseMgr(xlp, 11, "U", ""), lo = new XLPCaseMgr(xlp, 12, "L", "");
+			up.AddVarBoundEdit(x, XLPConstants.xlp_EDIT_BOUND_UP, 4);
+			lo.AddVarBoundEdit(x, XLPConstants.xlp_EDIT_BOUND_LO, 1);
+			up.ApplyCase();
+			lo.ApplyCase();
+			up.UnApplyCase();
+			Assert.Equal(new double[] { 1, 10 }, new[] { x.LowerBnd, x.UpperBnd });
+			lo.UnApplyCase();
+			Assert.Equal(new double[] { 0, 10 }, new[] { x.LowerBnd, x.UpperBnd });
+		}
+
+		[Fact]
 		public void CollectionAppliesCasesByNumberAndRestoresThemFromAFile()
 		{
 			string file = Path.GetTempFileName();
 			XLPCaseCollection coll = new XLPCaseCollection(xlp);
 			coll.LinearXLP = xlp;
 			Assert.Same(xlp, coll.BaseXLP);
-			AddEdits(coll.CreateAddNewXLPCase(7, "Seven", "a case"));
+			XLPCaseMgr seven = coll.CreateAddNewXLPCase(7, "Seven", "a case");
+			AddEdits(seven);
+			Assert.Equal(0, coll.AddXLPCaseToCollection(seven));
 			Assert.NotEqual(0, coll.ApplyCaseNumber(8));
 			Assert.NotEqual(0, coll.UnApplyCaseNumber(8));
 			Assert.Equal(0, coll.DisplayCaseCollectionToFile(file));
-			Assert.Contains("CASE 7 Seven a%20case", File.ReadAllText(file));
+			string shown = File.ReadAllText(file);
+			Assert.Contains("CASE 7 Seven a%20case", shown);
+			Assert.Equal(shown.IndexOf("CASE 7"), shown.LastIndexOf("CASE 7"));
 			Assert.Equal(0, coll.PersistCasesToXLMFile(file));
 			coll.DestroyCollection();
 

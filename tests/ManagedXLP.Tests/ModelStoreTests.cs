@@ -44,9 +44,9 @@ namespace ManagedXLP.Tests
 			Assert.Equal(XLPConstants.xlp_VARSTATUS_BASIC, found.Spec);
 			Assert.Equal(XLPConstants.xlp_VARTYPE_BINARY, found.VarType);
 			Assert.Equal(1, found.Nonlinear);
-			v.Name = "V2";
+			v.Name = "CRÈME2";
 			Assert.Null(xlp.FindVariableObject("Café"));
-			Assert.Equal("V2", new XLPVariable(v.Ptr).VarNameGet());
+			Assert.Equal("CRÈME2", new XLPVariable(v.Ptr).VarNameGet());
 			XLPVariable bounded = xlp.NewXLPVariable("B", 1, 2);
 			Assert.Equal(1, bounded.VarIndexGet());
 			Assert.Equal(2, bounded.UpperBnd);
@@ -98,11 +98,11 @@ namespace ManagedXLP.Tests
 			e.Range = 2;
 			e.Type = XLPConstants.xlp_EQTYPE_LE;
 			e.Scale = 0.5;
-			e.Name = "E2";
-			XLPEquation found = xlp.FindEquationObject("E2");
+			e.Name = "BAL_Ö";
+			XLPEquation found = xlp.FindEquationObject("BAL_Ö");
 			Assert.Equal(new[] { 3, 2, 0.5 }, new[] { found.RHS, found.Range, found.Scale });
 			Assert.Equal(XLPConstants.xlp_EQTYPE_LE, found.Type);
-			Assert.Equal("E2", new XLPEquation(e.Ptr).EqnNameGet());
+			Assert.Equal("BAL_Ö", new XLPEquation(e.Ptr).EqnNameGet());
 			Assert.Null(xlp.FindEquationObject("E1"));
 		}
 

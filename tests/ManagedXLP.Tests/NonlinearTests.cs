@@ -69,14 +69,16 @@ namespace ManagedXLP.Tests
 				new double[] { 2 }, new double[] { 1, 3 });
 			xlp.NewXLPEquation("CP");
 			XLPNonlinearity cprod = xlp.MakeNonLinearityByName(XLPConstants.xlp_NL_NAME_CONSTPROD, "CP", 2);
+			xlp.NewXLPEquation("LNX");
+			XLPNonlinearity lnx = xlp.MakeNonLinearityByName(XLPConstants.xlp_NL_NAME_LNX, "LNX", 2);
 			xlp.AddTrilinearTerm(xlp.NewXLPEquation("TRI"), x, y, z, 1);
-			foreach (XLPNonlinearity n in new[] { log, below, exp, pow, xpow, div, cprod })
+			foreach (XLPNonlinearity n in new[] { log, below, exp, pow, xpow, div, cprod, lnx })
 				xlp.AddNonLinearityVariable(n, x);
 			Assert.Equal(0, xlp.AddNonLinearityVariableByName(div, "Y"));
 			Assert.Equal(0, xlp.AddNonLinearityVariableByName(div, "Z"));
 			Assert.NotEqual(0, xlp.AddNonLinearityVariableByName(div, "NOTHERE"));
 			xlp.AddNonLinearityValue(cprod, 5);
-			foreach (XLPNonlinearity n in new[] { log, below, exp, pow, xpow, div, cprod })
+			foreach (XLPNonlinearity n in new[] { log, below, exp, pow, xpow, div, cprod, lnx })
 				xlp.AddNonLinearity(n);
 
 			Assert.Equal(3.0 / 3, xlp.EvaluateInitial("LOG", "X"), 5);
@@ -87,6 +89,7 @@ namespace ManagedXLP.Tests
 			Assert.Equal(-4 * (3 + 15.0) * 2 / 16, xlp.EvaluateInitial("DIV", "X"), 5);
 			Assert.Equal(4.0 * 3 / 4, xlp.EvaluateInitial("DIV", "Z"), 5);
 			Assert.Equal(10.0, xlp.EvaluateInitial("CP", "X"), 5);
+			Assert.Equal(2.0 / 2, xlp.EvaluateInitial("LNX", "X"), 5);
 			Assert.Equal(15.0, xlp.EvaluateInitial("TRI", "X"), 5);
 		}
 

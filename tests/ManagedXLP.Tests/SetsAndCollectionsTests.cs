@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Belnelia.SupplyChain.PIMS.ManagedXLP;
 using Xunit;
 
@@ -39,8 +40,16 @@ namespace ManagedXLP.Tests
 			XLPVarCollection coll = xlp.NewNamedVarCollection("C");
 			xlp.AddVariableToNamedVarCollection(coll, x);
 			xlp.AddVariableToNamedVarCollection(coll, y);
+			XLPSpOrdSet sos = xlp.MakeSpecialOrderedSet("S", XLPConstants.xlp_SOSTYPE_1);
+			foreach (XLPVariable v in new[] { x, y, x })
+				xlp.AddSpecialOrderedSetVariable(sos, v);
 
 			Assert.Equal(0, xlp.EliminateVariableByName("X"));
+			xlp.AddSpecialOrderedSet(sos);
+			string file = Path.GetTempFileName();
+			xlp.WriteXLPFile(file);
+			Assert.Contains("\nSOS S 1 1 0\n", File.ReadAllText(file));
+			File.Delete(file);
 			Assert.Null(xlp.FindVariableObject("X"));
 			Assert.Equal(1, xlp.GetVariableCollectionIntf().NumberOfVariables());
 			Assert.Equal(new[] { "Y" }, Names(coll));

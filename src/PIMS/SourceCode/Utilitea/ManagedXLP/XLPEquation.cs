@@ -33,7 +33,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		[DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
 		static extern int EqnNameSet(
 			IntPtr pEqn, 
-			string name);
+			Byte[] name);
 
 		[DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
 		static extern int EqnNameGet(
@@ -168,7 +168,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 			set 
 			{
 				eqnName = value;
-				EqnNameSet(xlpEquationPtr, value);
+				EqnNameSet(xlpEquationPtr, Encoding.GetEncoding(1252).GetBytes(value));
 			}
 		}
 

@@ -68,7 +68,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		[DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
 		static extern int VarNameSet(
 			IntPtr pVar, 
-			string name);
+			Byte[] name);
 
 		[DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
 		static extern int VarIndexGet(
@@ -235,7 +235,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 			set 
 			{
 				varName = value;
-				VarNameSet(xlpVariablePtr, value);
+				VarNameSet(xlpVariablePtr, Encoding.GetEncoding(1252).GetBytes(value));
 			}
 		}
 
