@@ -87,7 +87,7 @@ API int CreateBMLIdMap(void *p) { return as<Model>(p) != nullptr; }
 API int GetBMLCorrelationCount(void *p) { return as<Model>(p) ? (int)catalogue.size() : 0; }
 API char *GetBMLCorrelationId(void *p, int n, char *buf) {
 	put(as<Model>(p) && n >= 0 && n < (int)catalogue.size() ? catalogue[n].id : "", buf, 256);
-	return nullptr;
+	return buf;
 }
 API int GetBMLCorrelationIndex(void *p, const char *id) {
 	for (size_t i = 0; as<Model>(p) && id && i < catalogue.size(); i++) if (!strcmp(id, catalogue[i].id)) return (int)i;
@@ -95,7 +95,7 @@ API int GetBMLCorrelationIndex(void *p, const char *id) {
 }
 // Declared twice in the C#: (model, n) gives the type's name as text, (correlation) its type code.
 API intptr_t GetBMLCorrelationType(void *p, int n) {
-	if (as<Model>(p)) return n >= 0 && n < (int)catalogue.size() ? (intptr_t)strdup(catalogue[n].typeName) : 0;
+	if (as<Model>(p)) return n >= 0 && n < (int)catalogue.size() ? (intptr_t)catalogue[n].typeName : 0;
 	const Correlation *c = entryOf(as<BML>(p));
 	return c ? c->type : 0;
 }
@@ -116,7 +116,7 @@ API void UninitializeBML(void *p) {
 	if (m) m->bmls.clear();
 }
 
-API char *GetBMLCorrelationDesc(void *p, char *buf) { const Correlation *c = entryOf(as<BML>(p)); put(c ? c->desc : "", buf, 256); return nullptr; }
+API char *GetBMLCorrelationDesc(void *p, char *buf) { const Correlation *c = entryOf(as<BML>(p)); put(c ? c->desc : "", buf, 256); return buf; }
 API int GetBMLCorrelationBlendIndex(void *p) { BML *b = as<BML>(p); return b ? b->n : -1; }
 API int GetBMLCoefficientCount(void *p) { BML *b = as<BML>(p); return b ? (int)b->coef.size() : 0; }
 API int GetBMLSlackCount(void *) { return 0; }
@@ -124,7 +124,7 @@ API int GetBMLInputPropertyCount(void *p) { BML *b = as<BML>(p); return b ? (int
 API int GetBMLOutputPropertyCount(void *p) { BML *b = as<BML>(p); return b ? (int)b->out.size() : 0; }
 static char *propertyId(const std::vector<const char *> *ids, int n, char *buf) {
 	put(ids && n >= 0 && n < (int)ids->size() ? (*ids)[n] : "", buf, 256);
-	return nullptr;
+	return buf;
 }
 API char *GetBMLInputPropertyId(void *p, int n, char *buf) { const Correlation *c = entryOf(as<BML>(p)); return propertyId(c ? &c->in : nullptr, n, buf); }
 API char *GetBMLOutputPropertyId(void *p, int n, char *buf) { const Correlation *c = entryOf(as<BML>(p)); return propertyId(c ? &c->out : nullptr, n, buf); }

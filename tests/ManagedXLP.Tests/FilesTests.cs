@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using Belnelia.SupplyChain.PIMS.ManagedXLP;
 using Xunit;
@@ -230,9 +231,18 @@ namespace ManagedXLP.Tests
 			XLPVariable x = xlp.NewXLPVariable("X");
 			XLPVariable y = xlp.NewXLPVariable("Y");
 			XLPVariable z = xlp.NewXLPVariable("Z", 1, 2);
-			File.WriteAllLines(dir + "sol.txt", new[] { "header", "X 10", "Y -10", "Z 99999" });
-			Assert.True(xlp.FixSolution(xlp, dir, "sol.txt"));
-			Assert.Equal(new[] { 9.9, 10.1, -10.1, -9.9, 1, 2 }, new[] { x.LowerBnd, x.UpperBnd, y.LowerBnd, y.UpperBnd, z.LowerBnd, z.UpperBnd });
+			File.WriteAllLines(dir + "sol.txt", new[] { "header", "X 10", "Y -10.5", "Z 99999" });
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.True(xlp.FixSolution(xlp, dir, "sol.txt"));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
+			Assert.Equal(new[] { 9.9, 10.1, 1.01 * -10.5, 0.99 * -10.5, 1, 2 }, new[] { x.LowerBnd, x.UpperBnd, y.LowerBnd, y.UpperBnd, z.LowerBnd, z.UpperBnd });
 			Assert.False(xlp.FixSolution(xlp, dir, "missing.txt"));
 		}
 	}

@@ -499,7 +499,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
             System.IntPtr pCorr);
 
         [DllImport("xlpxmps.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern string GetBMLCorrelationDesc(
+        private static extern System.IntPtr GetBMLCorrelationDesc(
             System.IntPtr pCorr, byte[] sCorrDes);
 
         [DllImport("xlpxmps.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -523,11 +523,11 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
             System.IntPtr pCorr);
 
         [DllImport("xlpxmps.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern string GetBMLInputPropertyId(
+        private static extern System.IntPtr GetBMLInputPropertyId(
             System.IntPtr pCorr, int nPropId, byte[] sPropertyId);
 
         [DllImport("xlpxmps.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern String GetBMLOutputPropertyId(
+        private static extern System.IntPtr GetBMLOutputPropertyId(
             System.IntPtr pCorr, int nPropId, byte[] sPropertyId);
 
         [DllImport("xlpxmps.dll", CallingConvention = CallingConvention.Cdecl)]

@@ -235,9 +235,9 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		[DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
 		static extern int GetBMLCorrelationCount (IntPtr pXLPMgr);
 		[DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
-		static extern string GetBMLCorrelationId (IntPtr pXLPMgr, int nCorrId, byte[] sCorrId);
+		static extern IntPtr GetBMLCorrelationId (IntPtr pXLPMgr, int nCorrId, byte[] sCorrId);
 		[DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
-		static extern string GetBMLCorrelationType (IntPtr pXLPMgr, int nCorrId);
+		static extern IntPtr GetBMLCorrelationType (IntPtr pXLPMgr, int nCorrId);
 		[DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
 		static extern int GetBMLCorrelationIndex (IntPtr pXLPMgr, string szCorrId);
 		[DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
@@ -371,19 +371,19 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		}
         public int MakeAddVariable(String vname)
         {
-            byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
+            byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
 			return XLPManager.MakeAddVariable (this.xlpBldrPtr, vnameBA);
         }
 
         public int MakeAddVariableNew (String vname)
         {
-            byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
+            byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
             return XLPManager.MakeAddVariableNew (this.xlpBldrPtr, vnameBA);
         }
 
         public XLPVariable MakeAddReturnVariable(String vname)
         {
-            byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
+            byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
 			IntPtr ptr;
 			int res = XLPManager.MakeAddReturnVariable (this.xlpBldrPtr, vnameBA, out ptr);
 			return new XLPVariable (ptr, vname);
@@ -391,7 +391,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
         public XLPVariable MakeAddReturnVariableNew (String vname)
         {
-            byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
+            byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
             IntPtr ptr;
             int res = XLPManager.MakeAddReturnVariableNew (this.xlpBldrPtr, vnameBA, out ptr);
             return new XLPVariable (ptr, vname);
@@ -399,13 +399,13 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
         public int MakeAddVarTypeNew(String vname, double initval, double loBnd, double upBnd, int varType)
         {
-            byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
+            byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
             return XLPManager.MakeAddVarTypeNew (this.xlpBldrPtr, vnameBA, initval, loBnd, upBnd, varType);
         }
 
         public int MakeAddVarNew(String vname, double initval, double loBnd, double upBnd)
         {
-            byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
+            byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
             return XLPManager.MakeAddVarNew (this.xlpBldrPtr, vnameBA, initval, loBnd, upBnd);
         }
 
@@ -421,19 +421,19 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
         public int MakeAddEquation(String ename)
         {
-            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			return XLPManager.MakeAddEquation (this.xlpBldrPtr, enameBA);
         }
 
         public int MakeAddEquationNew(String ename)
         {
-            byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+            byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
             return XLPManager.MakeAddEquationNew (this.xlpBldrPtr, enameBA);
         }
 
         public XLPEquation MakeAddReturnEquation (String ename)
         {
-            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			IntPtr ptr;
 			XLPManager.MakeAddReturnEquation (this.xlpBldrPtr, enameBA, out ptr);
 			return new XLPEquation (ptr, ename);
@@ -441,7 +441,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
         public XLPEquation MakeAddReturnEquationNew (String ename)
         {
-            byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+            byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
             IntPtr ptr;
             XLPManager.MakeAddReturnEquationNew (this.xlpBldrPtr, enameBA, out ptr);
             return new XLPEquation (ptr, ename);
@@ -449,20 +449,20 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
         public int MakeAddEqn(String ename, double rhsMin, double rhsMax)
         {
-            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			return XLPManager.MakeAddEqn (this.xlpBldrPtr, enameBA, rhsMin, rhsMax);
         }
 
         public int MakeAddEqnNew(String ename, double rhsMin, double rhsMax)
         {
-            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			return XLPManager.MakeAddEqnNew (this.xlpBldrPtr, enameBA, rhsMin, rhsMax);
         }
 
 		public XLPNonZero NewXLPLinearNonZero (string ename, string vname, double coeff)
 		{
-			byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
-			byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+			byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
+			byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			IntPtr ptr;
 			XLPManager.MakeAddReturnLinearNonZero (this.xlpBldrPtr, enameBA, vnameBA, coeff, out ptr);
 			return new XLPNonZero (ptr);
@@ -476,15 +476,15 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
         public int MakeAddLinearNonZero(String ename, String vname, double coeff)
         {
-            byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
-            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+            byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
+            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			return XLPManager.MakeAddLinearNonZero (this.xlpBldrPtr, enameBA, vnameBA, coeff);
         }
 
         public XLPNonZero MakeAddReturnLinearNonZero (String ename, String vname, double coeff)
         {
-            byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
-            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+            byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
+            byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			IntPtr ptr;
 			XLPManager.MakeAddReturnLinearNonZero (this.xlpBldrPtr, enameBA, vnameBA, coeff, out ptr);
 			return new XLPNonZero (ptr);
@@ -518,7 +518,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		}
 		public XLPNonlinearity MakeNonLinearityByName (String nlrName, string ename, double nlcoeff)
 		{
-			byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+			byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			IntPtr ptr;
 			XLPManager.MakeNonLinearityByName (this.xlpBldrPtr, nlrName, enameBA, nlcoeff, out ptr);
 			return new XLPNonlinearity (ptr);
@@ -526,7 +526,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
 		public XLPNonlinearity MakeNonLinearityByCode (short nlTypeCode, string ename, double nlcoeff)
 		{
-			byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+			byte []enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			IntPtr ptr;
 			XLPManager.MakeNonLinearityByCode (this.xlpBldrPtr, nlTypeCode, enameBA, nlcoeff, out ptr);
 			return new XLPNonlinearity (ptr);
@@ -666,7 +666,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
 		public int AddNonLinearityVariableByName (XLPNonlinearity pNlr, string vname)
 		{
-			byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
+			byte []vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
 			return XLPManager.AddNonLinearityVariableByName (this.xlpBldrPtr, 
 				pNlr.Ptr, vnameBA); 
 		}
@@ -688,7 +688,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		}
 		public XLPVariable FindVariableObject(string vname)
 		{
-			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
+			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
 			IntPtr ptr;
 			XLPManager.FindVariableObject (this.xlpBldrPtr, vnameBA, out ptr);
 			if (ptr == System.IntPtr.Zero)
@@ -697,7 +697,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		}
 		public XLPEquation FindEquationObject(string ename)
 		{
-			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			IntPtr ptr;
 			XLPManager.FindEquationObject (this.xlpBldrPtr, enameBA, out ptr);
 			if (ptr == System.IntPtr.Zero)
@@ -741,7 +741,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
 		public int EliminateVariableByName (string vname)
 		{
-			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
+			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
 			return XLPManager.EliminateVariableByName (this.xlpBldrPtr, vnameBA);
 		}
 		public int EliminateVariable (XLPVariable pVar)
@@ -750,7 +750,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		}
 		public int EliminateEquationByName (string ename)
 		{
-			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			return XLPManager.EliminateEquationByName (this.xlpBldrPtr, enameBA);
 		}
 		public int EliminateEquation (XLPEquation pEqn)
@@ -760,8 +760,8 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
 		public int RemoveNonZeroByNames (string ename, string vname)
 		{
-			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
-			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
+			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			return XLPManager.RemoveNonZeroByNames (this.xlpBldrPtr, enameBA, vnameBA);
 		}
 		public int RemoveNonZero (XLPNonZero pNZ)
@@ -770,8 +770,8 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		}
 		public int TrashNonZeroByNames (string ename, string vname)
 		{
-			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
-			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
+			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			return XLPManager.TrashNonZeroByNames (this.xlpBldrPtr, enameBA, vnameBA);
 		}
 		public int TrashNonZero (XLPNonZero pNZ)
@@ -856,7 +856,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		}
 		public int AddVariableByNameToNamedVarCollection (string collectionName, string vname)
 		{
-			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
+			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
 			return XLPManager.AddVarByNameToNamedVarCollection (this.xlpMgrPtr, collectionName, vnameBA);
 		}
 		public int RemoveNamedVarCollection (string collectionName)
@@ -925,8 +925,8 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
 		public double EvaluateInitial (string ename, string vname)
 		{
-			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname);
-			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename);
+			byte[] vnameBA = Encoding.GetEncoding(this.codepage).GetBytes(vname + "\0");
+			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(ename + "\0");
 			return XLPManager.EvaluateInitial (this.xlpMgrPtr, enameBA, vnameBA);
 		}
 
@@ -1128,7 +1128,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 							if (posind >= 0)
 							{
 								colName = inLine.Substring (0, posind);
-								varVal = Convert.ToDouble (inLine.Substring (posind + 1));
+								varVal = Convert.ToDouble (inLine.Substring (posind + 1), new CultureInfo ("en-US"));
 								if (System.Math.Abs (varVal) < .000001)
 									varVal = 0.0;
 						
@@ -1162,8 +1162,8 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		}
 		public bool UpdateEflo (XLPEquation pEqn, XLPEquation pEqnBal)
 		{
-			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(pEqn.Name);
-			byte[] ebalnameBA = Encoding.GetEncoding(this.codepage).GetBytes(pEqnBal.Name);
+			byte[] enameBA = Encoding.GetEncoding(this.codepage).GetBytes(pEqn.Name + "\0");
+			byte[] ebalnameBA = Encoding.GetEncoding(this.codepage).GetBytes(pEqnBal.Name + "\0");
 			return XLPManager.UpdateEflo (this.xlpMgrPtr, enameBA, ebalnameBA);
 		}
 
@@ -1219,7 +1219,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		}
 		public string GetBMLCorrelationType (int nCorrId)
 		{
-			return XLPManager.GetBMLCorrelationType (this.xlpBldrPtr, nCorrId);
+			return Marshal.PtrToStringAnsi (XLPManager.GetBMLCorrelationType (this.xlpBldrPtr, nCorrId));
 		}
 		public int GetBMLCorrelationIndex (string szCorrId)
 		{

@@ -168,7 +168,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 			set 
 			{
 				eqnName = value;
-				EqnNameSet(xlpEquationPtr, Encoding.GetEncoding(1252).GetBytes(value));
+				EqnNameSet(xlpEquationPtr, Encoding.GetEncoding(1252).GetBytes(value + "\0"));
 			}
 		}
 

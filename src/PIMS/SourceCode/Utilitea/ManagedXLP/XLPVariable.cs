@@ -235,7 +235,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 			set 
 			{
 				varName = value;
-				VarNameSet(xlpVariablePtr, Encoding.GetEncoding(1252).GetBytes(value));
+				VarNameSet(xlpVariablePtr, Encoding.GetEncoding(1252).GetBytes(value + "\0"));
 			}
 		}
 
