@@ -352,7 +352,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
             XLPVariable var4 = xlpManager.NewXLPVariable("Var4");
             XLPVariable var5 = xlpManager.NewXLPVariable("Var5");
             xlpManager.NewXLPLinearNonZero(newEqn2, var3, -1.0);
-            XLPNonlinearity nLin1 = xlpManager.MakeNonLinearityFast(1, newEqn2, 1.0);
+            XLPNonlinearity nLin1 = xlpManager.MakeNonLinearityFast(XLPConstants.xlp_NL_TYPE_PROD, newEqn2, 1.0);
             xlpManager.AddNonLinearityVariable(nLin1, var4);
             xlpManager.AddNonLinearityVariable(nLin1, var5);
             xlpManager.AddNonLinearity(nLin1);
@@ -633,13 +633,13 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
         public string GetBMLInputPropertyId(int nPropId) {
             byte[] chname = new byte[256];
             GetBMLInputPropertyId(xlpCorrelationPtr, nPropId, chname);
-            return this.ConvertByteToString(255, chname);
+            return this.ConvertByteToString(XLPConstants.xlp_BML_MaxPropertyIdLength, chname);
         }
 
         public string GetBMLOutputPropertyId(int nPropId) {
             byte[] chname = new byte[256];
             GetBMLOutputPropertyId(xlpCorrelationPtr, nPropId, chname);
-            return this.ConvertByteToString(255, chname);
+            return this.ConvertByteToString(XLPConstants.xlp_BML_MaxPropertyIdLength, chname);
         }
 
         public int GetBMLOutputPropertyType(int nPropId) {

@@ -278,7 +278,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		{
 			XLPVarCollection varColl = this.GetVariableCollectionIntf();
 			int nVars = varColl.NumberOfVariables();
-			byte []namebuf = new byte [128]; 
+			byte []namebuf = new byte [XLPVarCollection.MaxConfigStrLength]; 
 			StringBuilder sbn = new StringBuilder(namebuf.Length);
 
 			for (int i = 0; i < nVars; i++)
@@ -299,7 +299,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
 			XLPEqnCollection eqnColl = this.GetEquationCollectionIntf();
 			int nEqns = eqnColl.NumberOfEquations();
-			byte []eqnamebuf = new byte [128]; 
+			byte []eqnamebuf = new byte [XLPEqnCollection.MaxConfigStrLength]; 
 			StringBuilder sben = new StringBuilder(eqnamebuf.Length);
 
 			for (int i = 0; i < nEqns; i++)
@@ -649,7 +649,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 
 		public void AddBilinearTerm (XLPEquation pEqn, XLPVariable pVar, XLPVariable pVar2, double nlcoeff)
 		{
-			XLPNonlinearity pNlr = this.MakeNonLinearityFast (1, pEqn, nlcoeff);
+			XLPNonlinearity pNlr = this.MakeNonLinearityFast (XLPConstants.xlp_NL_TYPE_PROD, pEqn, nlcoeff);
 			this.AddNonLinearityVariable (pNlr, pVar);
 			this.AddNonLinearityVariable (pNlr, pVar2);
 			this.AddNonLinearity (pNlr);
@@ -657,7 +657,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		public void AddTrilinearTerm (XLPEquation pEqn, XLPVariable pVar, XLPVariable pVar2, XLPVariable pVar3, 
 			double nlcoeff)
 		{
-			XLPNonlinearity pNlr = this.MakeNonLinearityFast (1, pEqn, nlcoeff);
+			XLPNonlinearity pNlr = this.MakeNonLinearityFast (XLPConstants.xlp_NL_TYPE_PROD, pEqn, nlcoeff);
 			this.AddNonLinearityVariable (pNlr, pVar);
 			this.AddNonLinearityVariable (pNlr, pVar2);
 			this.AddNonLinearityVariable (pNlr, pVar3);
@@ -1009,7 +1009,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 											pVar.Value = pVar.UpperBnd;
 										}
 
-										if (pVar.Spec == 3 && 
+										if (pVar.Spec == XLPConstants.xlp_VARSTATUS_FIXED && 
 											System.Math.Abs (pVar.UpperBnd - pVar.LowerBnd) > editTol)
 										{
 											errMessage = "Variable " + pVar.Name + " is fixed but the bounds are open " + 
@@ -1018,7 +1018,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 											messages.Add (errMessage);
 										}
 							
-										if (varVal == (double) 99999.0)
+										if (varVal == 99999.0)
 											pVar.Value = 0.0;
 
 										if (colName.StartsWith ("IEXC"))
@@ -1057,7 +1057,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 													pVar.Value = pVar.UpperBnd;
 												}
 
-												if (pVar.Spec == 3 && 
+												if (pVar.Spec == XLPConstants.xlp_VARSTATUS_FIXED && 
 													System.Math.Abs (pVar.UpperBnd - pVar.LowerBnd) > editTol)
 												{
 													errMessage = "Variable " + pVar.Name + " is fixed but the bounds are open " + 
@@ -1135,7 +1135,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 								XLPVariable pVar = pXLP.FindVariableObject (colName);
 								if (pVar != null)
 								{
-									if (varVal != (double)99999.0)
+									if (varVal != 99999.0)
 									{	
 										if (varVal >= 0)
 										{
