@@ -153,7 +153,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
         private string StringGet(byte[] byteStr) {
             System.Text.StringBuilder stmp = new System.Text.StringBuilder(64);
             for (int i = 0; i < byteStr.Length; i++) {
-                char chr = System.Convert.ToChar(chname[i]);
+                char chr = System.Convert.ToChar(byteStr[i]);
                 if (chr == '\0') {
                     break;
                 }
@@ -255,9 +255,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
         }
 
         public int VerifyManifest() {
-            int retStat;
-            retStat = NLBlkManifestVerify(xlpNLBlkManifestPtr);
-            return retStat;
+            return NLBlkManifestVerify(xlpNLBlkManifestPtr);
         }
 
 
@@ -266,7 +264,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
     public class XLPNonLinearBlock {
 
         private IntPtr xlpNLBlkPtr;
-        private XLPNonLinearBlockManifest xlpNLBlkMnfstPtr;
+        private XLPNonLinearBlockManifest xlpNLBlkMnfst;
 
         #region DLL_Interface_Definitions
 
@@ -293,7 +291,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
 
         public XLPNonLinearBlock(IntPtr pNLBlk, XLPNonLinearBlockManifest pNLBlkMnfst) {
             xlpNLBlkPtr = pNLBlk;
-            xlpNLBlkMnfstPtr = pNLBlkMnfst;
+            xlpNLBlkMnfst = pNLBlkMnfst;
         }
 
         public IntPtr Ptr {
@@ -301,7 +299,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
         }
 
         public string BlockName {
-            get { return xlpNLBlkMnfstPtr.BlockInstanceName; }
+            get { return xlpNLBlkMnfst.BlockInstanceName; }
         }
 
         public static XLPNonLinearBlock Create(IntPtr xlpBldr, XLPNonLinearBlockManifest pNLBlkMnfst) {
@@ -311,15 +309,11 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP {
         }
 
         public int InitializeBlockHost() {
-            int retStat;
-            retStat = NLBlkInitializeBlockHost(xlpNLBlkPtr);
-            return retStat;
+            return NLBlkInitializeBlockHost(xlpNLBlkPtr);
         }
 
         public int ConstructBlock() {
-            int retStat;
-            retStat = NLBlkConstructBlock(xlpNLBlkPtr);
-            return retStat;
+            return NLBlkConstructBlock(xlpNLBlkPtr);
         }
 
         public void AddNonLinearBlock(IntPtr xlpBldr) {

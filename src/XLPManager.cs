@@ -933,7 +933,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 		public bool LoadSolutionFile (string fullModelPath, string fileName, 
 			XLPManager scdXLP, ArrayList messages)
 		{
-			CultureInfo invariant = Thread.CurrentThread.CurrentCulture;
+			CultureInfo savedCulture = Thread.CurrentThread.CurrentCulture;
 			try
 			{
 				CultureInfo newlocale = new CultureInfo ("en-US");
@@ -944,7 +944,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 				string FPname;
 				string inLine, colName;
 				String errMessage;
-				bool invtf2 = false;
+				bool invtInFile = false;
             
 
 				FPname = fullModelPath + fileName;
@@ -966,8 +966,8 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 								if (posind > 0)
 								{
 									colName = inLine.Substring (0, posind).Trim();
-									if (invtf2 == false && colName.StartsWith ("INVT"))
-										invtf2 = true;
+									if (invtInFile == false && colName.StartsWith ("INVT"))
+										invtInFile = true;
 									varVal = Convert.ToDouble (inLine.Substring (posind + 1));
 									if (System.Math.Abs (varVal) < .000001)
 										varVal = 0.0;
@@ -1078,7 +1078,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 				else
 					return false;
 
-				if (invtf2 == false  && invtList.Count > 0)
+				if (invtInFile == false  && invtList.Count > 0)
 				{
 					foreach (XLPVariable pVariable in invtList)
 					{
@@ -1099,7 +1099,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
 			}
 			finally
 			{
-				Thread.CurrentThread.CurrentCulture = invariant;
+				Thread.CurrentThread.CurrentCulture = savedCulture;
 			}
 
 			return true;
