@@ -18,7 +18,7 @@ namespace Belnelia.SupplyChain.PIMS.ManagedXLP
         private IntPtr xlpMgrPtr;
         private IntPtr xlpBldrPtr;
 
-        [DllImport("xlpxmps", CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
         static extern void NameScreen(IntPtr xlpPtr, String name, byte[] newName);
 
         [DllImport("xlpxmps.dll", CallingConvention=CallingConvention.Cdecl)]
